@@ -1,0 +1,576 @@
+using System;
+using System.Windows.Forms;
+using System.IO;
+
+namespace FaceGenExchange
+{
+    unsafe partial class Module1
+    {
+        private const int SymDataMaxIndex = 50;
+        private const int SymVariableDataMaxIndex = 30;
+        private const int AsymDataMaxIndex = 50;
+
+        /// <summary>
+        /// Windows Forms needs a single-threaded apartment for dialogs and clipboard access.
+        /// </summary>
+        [STAThread]
+        internal static int Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            // This must run before any window is created, or it throws InvalidOperationException.
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new Form1());
+            return 0;
+        }
+        //Retrieves a single floating point number in a round-robin wrapping array
+        internal static float GetNextData(FaceGenRacialData* Target)
+        {
+            float Data;
+
+            // The counter keeps growing while the modulo wraps the index, so read 50 returns slot
+            // 0 again.
+            Data = Target->SymData[(Target->SymCounter) % SymDataMaxIndex];
+            (Target->SymCounter)++;
+
+            return Data;
+        }
+        internal static float GetNextSymVariable(FaceGenRacialData* Target)
+        {
+            float Data;
+
+            Data = Target->SymVariableData[(Target->SymVariableCounter) % SymVariableDataMaxIndex];
+            (Target->SymVariableCounter)++;
+
+            return Data;
+        }
+        internal static float GetNextAsymData(FaceGenRacialData* Target)
+        {
+            float Data;
+
+            Data = Target->AsymData[(Target->AsymCounter) % AsymDataMaxIndex];
+            (Target->AsymCounter)++;
+
+            return Data;
+        }
+        //Round-robin setting of data
+        internal static void SetNextData(FaceGenRacialData* Target, float Data)
+        {
+            Target->SymData[(Target->SymCounter) % SymDataMaxIndex] = Data;
+            (Target->SymCounter)++;
+        }
+        internal static void SetNextSymVariable(FaceGenRacialData* Target, float Data)
+        {
+            Target->SymVariableData[(Target->SymVariableCounter) % SymVariableDataMaxIndex] = Data;
+            (Target->SymVariableCounter)++;
+        }
+        internal static void SetNextAsymData(FaceGenRacialData* Target, float Data)
+        {
+            Target->AsymData[(Target->AsymCounter) % AsymDataMaxIndex] = Data;
+            (Target->AsymCounter)++;
+        }
+        internal static void ResetData(FaceGenRacialData* Target)
+        {
+            //Reset the round robin counters
+            Target->SymCounter = 0;
+            Target->SymVariableCounter = 0;
+            Target->AsymCounter = 0;
+
+            for (int x = 0; x < SymDataMaxIndex; x++)
+            {
+                Target->SymData[x] = 0.0F;
+            }
+
+            for (int x = 0; x < SymVariableDataMaxIndex; x++)
+            {
+                Target->SymVariableData[x] = 0.0F;
+            }
+
+            for (int x = 0; x < AsymDataMaxIndex; x++)
+            {
+                Target->AsymData[x] = 0.0F;
+            }
+        }
+        /// <summary>
+        /// Unlike ResetData this leaves the stored values in place; only the next read or write
+        /// position returns to slot 0.
+        /// </summary>
+        internal static void ResetCounters(FaceGenRacialData* Target)
+        {
+            Target->AsymCounter = 0;
+            Target->SymCounter = 0;
+            Target->SymVariableCounter = 0;
+        }
+        internal static void SetRoundRobinSym(FaceGenRacialData* Target, int Index)
+        {
+            // Out-of-range indexes are clamped, not wrapped; e.g. 75 becomes 49 and -3 becomes 0.
+            if (Index < 0)
+            {
+                Index = 0;
+            }
+            else if (Index > SymDataMaxIndex - 1)
+            {
+                Index = SymDataMaxIndex - 1;
+            }
+
+            Target->SymCounter = Index;
+        }
+        internal static void SetRoundRobinSymVariable(FaceGenRacialData* Target, int Index)
+        {
+            if (Index < 0)
+            {
+                Index = 0;
+            }
+            else if (Index > SymVariableDataMaxIndex - 1)
+            {
+                Index = SymVariableDataMaxIndex - 1;
+            }
+
+            Target->SymVariableCounter = Index;
+        }
+        internal static void SetRoundRobinAsym(FaceGenRacialData* Target, int Index)
+        {
+            if (Index < 0)
+            {
+                Index = 0;
+            }
+            else if (Index > AsymDataMaxIndex - 1)
+            {
+                Index = AsymDataMaxIndex - 1;
+            }
+
+            Target->AsymCounter = Index;
+        }
+        internal static void SetDisplayReadErrors(FaceGenRacial* Target, Boolean Setting)
+        {
+            Target->DisplayReadErrors = Setting;
+        }
+        /// <summary>
+        /// The separator byte is consumed whether or not it matches, so the stream always moves on
+        /// by one. At end of stream BinaryReader.ReadByte throws EndOfStreamException instead of
+        /// returning false.
+        /// </summary>
+        internal static Boolean CheckEOF(FaceGenRacial* Target, BinaryReader Filename)
+        {
+            if (Filename.ReadByte() != '|')
+            {
+                if (Target->DisplayReadErrors)
+                {
+                    MessageBox.Show("Delimiter character not found at position " + Filename.BaseStream.Position, "File parse error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                return false;
+            }
+            else
+                return true;
+        }
+        /// <summary>
+        /// FileStream.ReadByte returns -1 at end of stream, which never equals '|', so this
+        /// overload returns false there instead of throwing.
+        /// </summary>
+        internal static Boolean CheckEOF(FaceGenRacial* Target, FileStream Filename)
+        {
+            if (Filename.ReadByte() != '|')
+            {
+                if (Target->DisplayReadErrors)
+                {
+                    MessageBox.Show("Delimiter character not found at position " + Filename.Position, "File parse error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                return false;
+            }
+            else
+                return true;
+        }
+        internal static Boolean ReadClasFile(FaceGenRacial* Target, string Filename)
+        {
+            uint Cnt1;
+            uint Cnt2;
+            BinaryReader FileHandle;
+            float Data;
+            int StructSize;
+            int NumAsym;
+            int StructNameLength;
+            int ClassNameLength;
+            string ParseName = null;
+
+            string ClassName = null;
+
+            if (!File.Exists(Filename))
+            {
+                if (Target->DisplayReadErrors)
+                {
+                    MessageBox.Show("File not found", "File read error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                return false;
+            }
+            FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open));
+
+            // Fixed offsets: StructSize and NumAsym follow a separator at byte 19. Parsing then
+            // resumes at byte 34 with another separator before the class-name length.
+            FileHandle.BaseStream.Seek(19, SeekOrigin.Begin);
+
+            if (!CheckEOF(Target, FileHandle))
+            {
+                FileHandle.Close();
+                return false;
+            }
+
+            StructSize = FileHandle.ReadInt32();
+
+            if (!CheckEOF(Target, FileHandle))
+            {
+                FileHandle.Close();
+                return false;
+            }
+
+            NumAsym = FileHandle.ReadInt32();
+
+            if (!CheckEOF(Target, FileHandle))
+            {
+                FileHandle.Close();
+                return false;
+            }
+
+            FileHandle.BaseStream.Seek(34, SeekOrigin.Begin); //Seek past header & internal structure name
+
+            if (!CheckEOF(Target, FileHandle))
+            {
+                FileHandle.Close();
+                return false;
+            }
+
+            short ClasLength = FileHandle.ReadInt16();
+
+            if (!CheckEOF(Target, FileHandle))
+            {
+                FileHandle.Close();
+                return false;
+            }
+
+            ClassNameLength = ClasLength;
+            // The guard is needed because the do-while runs its body once before testing; with a
+            // count of 0 the uint decrement would wrap to uint.MaxValue.
+            if (0 < ClassNameLength)
+            {
+                Cnt1 = (uint)ClassNameLength;
+                do
+                {
+                    ClassName = ClassName + (char)FileHandle.ReadByte();
+                }
+                while ((Cnt1 = Cnt1 - 1) > 0);
+            }
+
+            if (!CheckEOF(Target, FileHandle))
+            {
+                FileHandle.Close();
+                return false;
+            }
+
+            FileHandle.BaseStream.Seek(FileHandle.ReadInt16() + 1, SeekOrigin.Current); // seek past source string
+
+            if (!CheckEOF(Target, FileHandle))
+            {
+                FileHandle.Close();
+                return false;
+            }
+
+            FileHandle.ReadInt32(); //Date get
+
+            if (!CheckEOF(Target, FileHandle))
+            {
+                FileHandle.Close();
+                return false;
+            }
+
+            FileHandle.BaseStream.Seek(FileHandle.ReadInt16() + 1, SeekOrigin.Current); // seek past Creator string
+            if (!CheckEOF(Target, FileHandle))
+            {
+                FileHandle.Close();
+                return false;
+            }
+
+            FileHandle.BaseStream.Seek(FileHandle.ReadInt16() + 2, SeekOrigin.Current); //skip past the count to data floats
+            // The skip is NumAsym * StructSize * 3 + 5 bytes; e.g. NumAsym 2 and StructSize 4 skip
+            // 29 bytes.
+            FileHandle.BaseStream.Seek(NumAsym * StructSize * 3 + 5, SeekOrigin.Current); //skip past data floats and string terminator
+
+            Cnt2 = (uint)FileHandle.ReadByte(); // Number of dependencies
+            if (!CheckEOF(Target, FileHandle))
+            {
+                FileHandle.Close();
+                return false;
+            }
+
+            // Each dependency is an int16 length, a separator, that many bytes, and a separator. A
+            // dependency count of 0 skips straight to the name search.
+            for (Cnt1 = 0; Cnt1 < Cnt2; Cnt1++)  //loop across dependencies, still seeking past
+            {
+
+                StructNameLength = FileHandle.ReadInt16(); //First value is the length of the dependency string
+                if (!CheckEOF(Target, FileHandle))
+                {
+                    FileHandle.Close();
+                    return false;
+                }
+
+                FileHandle.BaseStream.Seek(StructNameLength, SeekOrigin.Current); //seek past that many chars
+                if (!CheckEOF(Target, FileHandle))
+                {
+                    FileHandle.Close();
+                    return false;
+                }
+            }
+
+            // Seeds the search window with the next ClasLength bytes after the dependency list.
+            // Bytes are cast one-to-one to char, so the compare is per byte.
+            ClassNameLength = ClasLength;
+            if (0 < ClassNameLength)
+            {
+                Cnt1 = (uint)ClassNameLength;
+                do
+                {
+                    ParseName = ParseName + (char)FileHandle.ReadByte();
+                }
+                while ((Cnt1 = Cnt1 - 1) > 0);
+            }
+
+            // Sliding window: the window keeps the name's length and moves forward one byte per
+            // pass until it equals ClassName. If the stream ends first, the name counts as not
+            // found.
+            while (FileHandle.BaseStream.Length > FileHandle.BaseStream.Position)
+            {
+                if (string.Equals(ParseName, ClassName))
+                {
+                    goto L;
+                }
+
+                // Drops the oldest char and appends the next byte. ParseName is non-null here
+                // because a zero-length name (null == null) matches before this line is reached.
+                ParseName = ParseName.Substring(1) + (char)FileHandle.ReadByte();
+            }
+
+            if (Target->DisplayReadErrors)
+            {
+                MessageBox.Show("Couldn't file pc name (" + ClassName + ") data in save file.", "File parse error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            FileHandle.Close();
+            return false;
+
+        L:
+            FileHandle.BaseStream.Seek(2, SeekOrigin.Current); //seek past length to be safe
+            // Two layouts follow the name: either a separator right away, or 7 more bytes followed
+            // by a separator.
+            if (FileHandle.ReadByte() != '|') //if we don't find the string separator char, we've found another instance of the name string
+            {
+                FileHandle.BaseStream.Seek(7, SeekOrigin.Current); //7 byte version code, that we don't care about, but we still need to seek forward
+                if (!CheckEOF(Target, FileHandle))
+                {
+                    FileHandle.Close();
+                    return false;
+                }
+            }
+            // must have found it, now let's add up the floats...
+
+            Target->ResetCounters();
+
+            // Each value is a 4-byte float followed by a '|' separator, so every entry takes 5
+            // bytes. A failed check returns false after earlier values were already passed to
+            // SetNextData.
+            for (Cnt1 = 0; Cnt1 < SymDataMaxIndex; Cnt1++)
+            {
+                Data = FileHandle.ReadSingle();
+                  
+                Target->SetNextData(Data);
+                if (!CheckEOF(Target, FileHandle))
+                {
+                    FileHandle.Close();
+                    return false;
+                }
+            }
+            for (Cnt1 = 0; Cnt1 < SymVariableDataMaxIndex; Cnt1++)
+            {
+                Data = FileHandle.ReadSingle();
+
+                Target->SetNextSymVariable(Data);
+                if (!CheckEOF(Target, FileHandle))
+                {
+                    FileHandle.Close();
+                    return false;
+                }
+            }
+            for (Cnt1 = 0; Cnt1 < AsymDataMaxIndex; Cnt1++)
+            {
+                Data = FileHandle.ReadSingle();
+
+                Target->SetNextAsymData(Data);
+                if (!CheckEOF(Target, FileHandle))
+                {
+                    FileHandle.Close();
+                    return false;
+                }
+            }
+
+            FileHandle.Close();
+            return true;
+        }
+        internal static Boolean LoadRacialSaveFile(FaceGenRacial* Target, string Filename)
+        {
+            if (!File.Exists(Filename))
+            {
+                if (Target->DisplayReadErrors)
+                {
+                    MessageBox.Show("File not found", "File read error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                return false;
+            }
+            BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open));
+
+            FileHandle.BaseStream.Seek(40, SeekOrigin.Begin); //Seek past header and data start
+
+            Target->ResetCounters();
+
+            uint Cnt1;
+            for (Cnt1 = SymDataMaxIndex; Cnt1 > 0; Cnt1--)
+            {
+                // Values are stored as 16-bit integers scaled by 1000; e.g. raw 1500 gives 1.5 and
+                // raw -32768 gives -32.768. No separators are checked, so this reader returns true
+                // whenever the file exists and every read succeeds.
+                float Data = (float)((float)FileHandle.ReadInt16() / 1000.0);
+
+                Target->SetNextData(Data);
+            }
+
+            for (Cnt1 = SymVariableDataMaxIndex; Cnt1 > 0; Cnt1--)
+            {
+                float Data = (float)((float)FileHandle.ReadInt16() / 1000.0);
+
+                Target->SetNextSymVariable(Data);
+            }
+
+            for (Cnt1 = AsymDataMaxIndex; Cnt1 > 0; Cnt1--)
+            {
+                float Data = (float)((float)FileHandle.ReadInt16() / 1000.0);
+
+                Target->SetNextAsymData(Data);
+            }
+
+            FileHandle.Close();
+            return true;
+        }
+        internal static bool ReadMiniSaveFile(FaceGenRacial* Target, string Filename)
+        {
+            if (!File.Exists(Filename))
+            {
+                if (Target->DisplayReadErrors)
+                {
+                    MessageBox.Show("File not found", "File read error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                return false;
+            }
+            BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open));
+
+            FileHandle.BaseStream.Seek(42, SeekOrigin.Begin); //Seek past header and len of class name
+
+            uint Cnt1, Cnt2;
+            int ClassNameLength;
+
+            // A single length byte caps the name at 255 characters. The same length is used for
+            // the search window below.
+            byte NameLength = FileHandle.ReadByte();
+
+            string ClassName = null;
+            ClassNameLength = NameLength;
+            if (0 < ClassNameLength)
+            {
+                Cnt2 = (uint)ClassNameLength;
+                do
+                {
+                    ClassName = ClassName + (char)FileHandle.ReadByte();
+                }
+                while ((Cnt2 = Cnt2 - 1) > 0);
+            }
+
+            string ParseName = null;
+            ClassNameLength = NameLength;
+            if (0 < ClassNameLength)
+            {
+                Cnt2 = (uint)ClassNameLength;
+                do
+                {
+                    ParseName = ParseName + (char)FileHandle.ReadByte();
+                }
+                while ((Cnt2 = Cnt2 - 1) > 0);
+            }
+
+            while (FileHandle.BaseStream.Length > FileHandle.BaseStream.Position)
+            {
+                if (string.Equals(ParseName, ClassName))
+                {
+                    goto L4;
+                }
+                ParseName = ParseName.Substring(1) + (char)FileHandle.ReadByte();
+            }
+
+            if (Target->DisplayReadErrors)
+            {
+                MessageBox.Show("Couldn't file pc name (" + ClassName + ") data in save file.", "File parse error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            FileHandle.Close();
+            return false;
+
+        L4:
+            FileHandle.BaseStream.Seek(-542 - NameLength, SeekOrigin.Current); //skip header
+            Target->ResetCounters();
+
+            Cnt2 = (uint)SymDataMaxIndex;
+            do
+            {
+                float Data;
+                Data = FileHandle.ReadSingle();
+
+                Target->SetNextData(Data);
+            }
+            while ((Cnt2 = Cnt2 - 1) > 0);
+
+            Cnt1 = (uint)SymVariableDataMaxIndex;
+            do
+            {
+                float Data;
+                Data = FileHandle.ReadSingle();
+
+                Target->SetNextSymVariable(Data);
+            }
+            while ((Cnt1 = Cnt1 - 1) > 0);
+
+            Cnt2 = (uint)AsymDataMaxIndex;
+            do
+            {
+                float Data;
+                Data = FileHandle.ReadSingle();
+
+                Target->SetNextAsymData(Data);
+            }
+            while ((Cnt2 = Cnt2 - 1) > 0);
+
+            FileHandle.Close();
+            return true;
+        }
+        internal static Boolean LoadRacialFile(FaceGenRacial* Target, string Filename)
+        {
+            // The reader is chosen only by GetRacialFileType; an unknown type returns false, and
+            // the dialog appears only when read errors are enabled.
+            switch (GetRacialFileType(Filename))
+            {
+                case FaceGenRacial.GetFileEnum.FACEGEN_CLASFILE:
+                    return (ReadClasFile(Target, Filename));
+                case FaceGenRacial.GetFileEnum.FACEGEN_SAVEFILE:
+                    return (ReadMiniSaveFile(Target, Filename));
+                case FaceGenRacial.GetFileEnum.FACEGEN_RACIALDATASTREAM:
+                    return (LoadRacialSaveFile(Target, Filename));
+                default:
+                    if(Target->DisplayReadErrors)
+                        MessageBox.Show("Unknown file type for input file.", "FaceGenExchange", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return false;
+            }
+        } 
+    }
+
+}
