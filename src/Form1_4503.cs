@@ -201,6 +201,14 @@ namespace FaceGenExchange {
 		private void CancelButton_Click(object sender, EventArgs e) {
 			base.Close();
 		}
+		private unsafe void DoItButton_Click(object sender, EventArgs e) {
+			FaceGenRacial racial = new FaceGenRacial();
+			FaceGenRacial* target = &racial;
+			Module1.SetDisplayReadErrors(target, true);
+			if (Module1.LoadRacialFile(target, this.InputFileText.Text) && Module1.SaveRacialFile(target, this.OutputFileText.Text)) {
+				MessageBox.Show("Transfer complete.", "FaceGenExchange", MessageBoxButtons.OK, MessageBoxIcon.Information);
+			}
+		}
 		private void InputFileText_TextChanged(object sender, EventArgs e) {
 		}
 		private void OutputFileButton_Click(object sender, EventArgs e) {

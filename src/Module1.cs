@@ -179,12 +179,11 @@ namespace FaceGenExchange
             else
                 return true;
         }
-        internal static Boolean ReadClasFile(FaceGenRacial* Target, string Filename)
+        //Positions FileHandle on the first face data float of a Fallout save
+        internal static Boolean FindClasData(FaceGenRacial* Target, BinaryReader FileHandle)
         {
             uint Cnt1;
             uint Cnt2;
-            BinaryReader FileHandle;
-            float Data;
             int StructSize;
             int NumAsym;
             int StructNameLength;
@@ -192,16 +191,6 @@ namespace FaceGenExchange
             string ParseName = null;
 
             string ClassName = null;
-
-            if (!File.Exists(Filename))
-            {
-                if (Target->DisplayReadErrors)
-                {
-                    MessageBox.Show("File not found", "File read error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
-                return false;
-            }
-            FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open));
 
             // Fixed offsets: StructSize and NumAsym follow a separator at byte 19. Parsing then
             // resumes at byte 34 with another separator before the class-name length.
@@ -367,6 +356,28 @@ namespace FaceGenExchange
                     return false;
                 }
             }
+            return true;
+        }
+        internal static Boolean ReadClasFile(FaceGenRacial* Target, string Filename)
+        {
+            uint Cnt1;
+            BinaryReader FileHandle;
+            float Data;
+
+            if (!File.Exists(Filename))
+            {
+                if (Target->DisplayReadErrors)
+                {
+                    MessageBox.Show("File not found", "File read error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                return false;
+            }
+            FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open));
+
+            if (!FindClasData(Target, FileHandle))
+            {
+                return false;
+            }
             // must have found it, now let's add up the floats...
 
             Target->ResetCounters();
@@ -455,21 +466,12 @@ namespace FaceGenExchange
             FileHandle.Close();
             return true;
         }
-        internal static bool ReadMiniSaveFile(FaceGenRacial* Target, string Filename)
+        //Positions FileHandle on the first face data float of an Oblivion save
+        internal static Boolean FindMiniSaveData(FaceGenRacial* Target, BinaryReader FileHandle)
         {
-            if (!File.Exists(Filename))
-            {
-                if (Target->DisplayReadErrors)
-                {
-                    MessageBox.Show("File not found", "File read error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
-                return false;
-            }
-            BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open));
-
             FileHandle.BaseStream.Seek(42, SeekOrigin.Begin); //Seek past header and len of class name
 
-            uint Cnt1, Cnt2;
+            uint Cnt2;
             int ClassNameLength;
 
             // A single length byte caps the name at 255 characters. The same length is used for
@@ -518,6 +520,26 @@ namespace FaceGenExchange
 
         L4:
             FileHandle.BaseStream.Seek(-542 - NameLength, SeekOrigin.Current); //skip header
+            return true;
+        }
+        internal static bool ReadMiniSaveFile(FaceGenRacial* Target, string Filename)
+        {
+            if (!File.Exists(Filename))
+            {
+                if (Target->DisplayReadErrors)
+                {
+                    MessageBox.Show("File not found", "File read error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                return false;
+            }
+            BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open));
+
+            uint Cnt1, Cnt2;
+
+            if (!FindMiniSaveData(Target, FileHandle))
+            {
+                return false;
+            }
             Target->ResetCounters();
 
             Cnt2 = (uint)SymDataMaxIndex;
@@ -568,6 +590,156 @@ namespace FaceGenExchange
                 default:
                     if(Target->DisplayReadErrors)
                         MessageBox.Show("Unknown file type for input file.", "FaceGenExchange", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return false;
+            }
+        }
+        internal static FaceGenRacial.GetFileEnum GetRacialFileType(string Filename)
+        {
+            byte[] Header = new byte[12];
+            FileStream FileHandle;
+            string Signature;
+
+            if (!File.Exists(Filename))
+            {
+                return FaceGenRacial.GetFileEnum.FACEGEN_UNKNOWN;
+            }
+            FileHandle = File.OpenRead(Filename);
+            Signature = System.Text.Encoding.ASCII.GetString(Header, 0, FileHandle.Read(Header, 0, Header.Length));
+            FileHandle.Close();
+
+            if (Signature.StartsWith("TES4SAVEGAME", StringComparison.Ordinal))
+            {
+                return FaceGenRacial.GetFileEnum.FACEGEN_SAVEFILE;
+            }
+            if (Signature.StartsWith("FO3SAVEGAME", StringComparison.Ordinal))
+            {
+                return FaceGenRacial.GetFileEnum.FACEGEN_CLASFILE;
+            }
+            if (Signature.StartsWith("FRFG", StringComparison.Ordinal))
+            {
+                return FaceGenRacial.GetFileEnum.FACEGEN_RACIALDATASTREAM;
+            }
+            return FaceGenRacial.GetFileEnum.FACEGEN_UNKNOWN;
+        }
+        internal static global::FaceGenRacial.GetFileEnum eq(string Filename)
+        {
+            switch (GetRacialFileType(Filename))
+            {
+                case FaceGenRacial.GetFileEnum.FACEGEN_SAVEFILE:
+                    return global::FaceGenRacial.GetFileEnum.OBLSAVE;
+                case FaceGenRacial.GetFileEnum.FACEGEN_CLASFILE:
+                    return global::FaceGenRacial.GetFileEnum.FOSAVE;
+                case FaceGenRacial.GetFileEnum.FACEGEN_RACIALDATASTREAM:
+                    return global::FaceGenRacial.GetFileEnum.FGA;
+                default:
+                    return global::FaceGenRacial.GetFileEnum.UNKNOWN;
+            }
+        }
+        //All 130 values in the order the readers store them
+        internal static float[] GetAllData(FaceGenRacial* Target)
+        {
+            float[] Values = new float[SymDataMaxIndex + SymVariableDataMaxIndex + AsymDataMaxIndex];
+            FaceGenRacialData* Data = &Target->RacialData;
+            int x;
+
+            Target->ResetCounters();
+            for (x = 0; x < SymDataMaxIndex; x++)
+            {
+                Values[x] = GetNextData(Data);
+            }
+            for (; x < SymDataMaxIndex + SymVariableDataMaxIndex; x++)
+            {
+                Values[x] = GetNextSymVariable(Data);
+            }
+            for (; x < Values.Length; x++)
+            {
+                Values[x] = GetNextAsymData(Data);
+            }
+            return Values;
+        }
+        internal static Boolean WriteClasFile(FaceGenRacial* Target, string Filename)
+        {
+            BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open, FileAccess.ReadWrite));
+
+            if (!FindClasData(Target, FileHandle))
+            {
+                return false;
+            }
+            BinaryWriter Output = new BinaryWriter(FileHandle.BaseStream);
+
+            // Each float keeps the '|' separator after it.
+            foreach (float Data in GetAllData(Target))
+            {
+                Output.Write(Data);
+                if (!CheckEOF(Target, FileHandle))
+                {
+                    FileHandle.Close();
+                    return false;
+                }
+            }
+
+            FileHandle.Close();
+            return true;
+        }
+        internal static Boolean WriteMiniSaveFile(FaceGenRacial* Target, string Filename)
+        {
+            BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open, FileAccess.ReadWrite));
+
+            if (!FindMiniSaveData(Target, FileHandle))
+            {
+                return false;
+            }
+            BinaryWriter Output = new BinaryWriter(FileHandle.BaseStream);
+
+            foreach (float Data in GetAllData(Target))
+            {
+                Output.Write(Data);
+            }
+
+            FileHandle.Close();
+            return true;
+        }
+        internal static Boolean SaveRacialSaveFile(FaceGenRacial* Target, string Filename, Boolean NewFile)
+        {
+            BinaryWriter FileHandle = new BinaryWriter(File.Open(Filename, NewFile ? FileMode.Create : FileMode.Open));
+
+            if (NewFile)
+            {
+                // Header: signature, basis versions, the three counts, no texture asym data,
+                // reserved, no detail texture.
+                FileHandle.Write(System.Text.Encoding.ASCII.GetBytes("FRFG0001"));
+                foreach (uint Value in new uint[] { 2001060901, 81, SymDataMaxIndex, SymVariableDataMaxIndex, AsymDataMaxIndex, 0, 0, 0 })
+                {
+                    FileHandle.Write(Value);
+                }
+            }
+            FileHandle.BaseStream.Seek(40, SeekOrigin.Begin); //Seek past header and data start
+
+            foreach (float Data in GetAllData(Target))
+            {
+                FileHandle.Write((short)Math.Round(Data * 1000.0));
+            }
+
+            FileHandle.Close();
+            return true;
+        }
+        internal static Boolean SaveRacialFile(FaceGenRacial* Target, string Filename)
+        {
+            // Mirrors LoadRacialFile; a name ending in ".fg" that holds no known type becomes a
+            // new FG file.
+            switch (GetRacialFileType(Filename))
+            {
+                case FaceGenRacial.GetFileEnum.FACEGEN_CLASFILE:
+                    return (WriteClasFile(Target, Filename));
+                case FaceGenRacial.GetFileEnum.FACEGEN_SAVEFILE:
+                    return (WriteMiniSaveFile(Target, Filename));
+                case FaceGenRacial.GetFileEnum.FACEGEN_RACIALDATASTREAM:
+                    return (SaveRacialSaveFile(Target, Filename, false));
+                default:
+                    if (Filename.EndsWith(".fg"))
+                        return (SaveRacialSaveFile(Target, Filename, true));
+                    if (Target->DisplayReadErrors)
+                        MessageBox.Show("Unknown file type for output file.", "FaceGenExchange", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return false;
             }
         } 
