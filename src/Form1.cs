@@ -183,7 +183,7 @@ namespace FaceGenExchange {
 		private void InputFileButton_Click(object sender, EventArgs e) {
 			this.SelectInputFile.ShowDialog();
 			this.InputFileText.Text = this.SelectInputFile.FileName;
-			switch (Module1.eq(this.SelectInputFile.FileName)) {
+			switch (Module1.GetFileType(this.SelectInputFile.FileName)) {
 				case GetFileEnum.OBLSAVE:
 					this.InputFileType.Text = "File type : Oblivion save file";
 					break;
@@ -214,7 +214,7 @@ namespace FaceGenExchange {
 		private void OutputFileButton_Click(object sender, EventArgs e) {
 			this.SelectOutputFile.ShowDialog();
 			this.OutputFileText.Text = this.SelectOutputFile.FileName;
-			switch (Module1.eq(this.SelectOutputFile.FileName)) {
+			switch (Module1.GetFileType(this.SelectOutputFile.FileName)) {
 				case GetFileEnum.OBLSAVE:
 					this.OutputFileType.Text = "File type : Oblivion save file";
 					break;

@@ -621,7 +621,7 @@ namespace FaceGenExchange
             }
             return FaceGenRacial.GetFileEnum.FACEGEN_UNKNOWN;
         }
-        internal static global::FaceGenRacial.GetFileEnum eq(string Filename)
+        internal static global::FaceGenRacial.GetFileEnum GetFileType(string Filename)
         {
             switch (GetRacialFileType(Filename))
             {
