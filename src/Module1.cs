@@ -281,7 +281,7 @@ namespace FaceGenExchange
             // 29 bytes.
             FileHandle.BaseStream.Seek(NumAsym * StructSize * 3 + 5, SeekOrigin.Current); //skip past data floats and string terminator
 
-            Cnt2 = (uint)FileHandle.ReadByte(); // Number of dependencies
+            Cnt2 = FileHandle.ReadByte(); // Number of dependencies
             if (!CheckEOF(Target, FileHandle))
             {
                 FileHandle.Close();
@@ -444,21 +444,21 @@ namespace FaceGenExchange
                 // Values are stored as 16-bit integers scaled by 1000; e.g. raw 1500 gives 1.5 and
                 // raw -32768 gives -32.768. No separators are checked, so this reader returns true
                 // whenever the file exists and every read succeeds.
-                float Data = (float)((float)FileHandle.ReadInt16() / 1000.0);
+                float Data = (float)(FileHandle.ReadInt16() / 1000.0);
 
                 Target->SetNextData(Data);
             }
 
             for (Cnt1 = SymVariableDataMaxIndex; Cnt1 > 0; Cnt1--)
             {
-                float Data = (float)((float)FileHandle.ReadInt16() / 1000.0);
+                float Data = (float)(FileHandle.ReadInt16() / 1000.0);
 
                 Target->SetNextSymVariable(Data);
             }
 
             for (Cnt1 = AsymDataMaxIndex; Cnt1 > 0; Cnt1--)
             {
-                float Data = (float)((float)FileHandle.ReadInt16() / 1000.0);
+                float Data = (float)(FileHandle.ReadInt16() / 1000.0);
 
                 Target->SetNextAsymData(Data);
             }
@@ -542,7 +542,7 @@ namespace FaceGenExchange
             }
             Target->ResetCounters();
 
-            Cnt2 = (uint)SymDataMaxIndex;
+            Cnt2 = SymDataMaxIndex;
             do
             {
                 float Data;
@@ -552,7 +552,7 @@ namespace FaceGenExchange
             }
             while ((Cnt2 = Cnt2 - 1) > 0);
 
-            Cnt1 = (uint)SymVariableDataMaxIndex;
+            Cnt1 = SymVariableDataMaxIndex;
             do
             {
                 float Data;
@@ -562,7 +562,7 @@ namespace FaceGenExchange
             }
             while ((Cnt1 = Cnt1 - 1) > 0);
 
-            Cnt2 = (uint)AsymDataMaxIndex;
+            Cnt2 = AsymDataMaxIndex;
             do
             {
                 float Data;
