@@ -149,13 +149,13 @@ namespace FaceGenExchange
         /// by one. At end of stream BinaryReader.ReadByte throws EndOfStreamException instead of
         /// returning false.
         /// </summary>
-        internal static Boolean CheckEOF(FaceGenRacial* Target, BinaryReader Filename)
+        internal static Boolean CheckEOF(FaceGenRacial* Target, BinaryReader FileHandle)
         {
-            if (Filename.ReadByte() != '|')
+            if (FileHandle.ReadByte() != '|')
             {
                 if (Target->DisplayReadErrors)
                 {
-                    MessageBox.Show("Delimiter character not found at position " + Filename.BaseStream.Position, "File parse error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show("Delimiter character not found at position " + FileHandle.BaseStream.Position, "File parse error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 return false;
             }
@@ -166,13 +166,13 @@ namespace FaceGenExchange
         /// FileStream.ReadByte returns -1 at end of stream, which never equals '|', so this
         /// overload returns false there instead of throwing.
         /// </summary>
-        internal static Boolean CheckEOF(FaceGenRacial* Target, FileStream Filename)
+        internal static Boolean CheckEOF(FaceGenRacial* Target, FileStream FileHandle)
         {
-            if (Filename.ReadByte() != '|')
+            if (FileHandle.ReadByte() != '|')
             {
                 if (Target->DisplayReadErrors)
                 {
-                    MessageBox.Show("Delimiter character not found at position " + Filename.Position, "File parse error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show("Delimiter character not found at position " + FileHandle.Position, "File parse error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 return false;
             }
@@ -328,7 +328,7 @@ namespace FaceGenExchange
             {
                 if (string.Equals(ParseName, ClassName))
                 {
-                    goto L;
+                    goto NameFound;
                 }
 
                 // Drops the oldest char and appends the next byte. ParseName is non-null here
@@ -343,7 +343,7 @@ namespace FaceGenExchange
             FileHandle.Close();
             return false;
 
-        L:
+        NameFound:
             FileHandle.BaseStream.Seek(2, SeekOrigin.Current); //seek past length to be safe
             // Two layouts follow the name: either a separator right away, or 7 more bytes followed
             // by a separator.
@@ -506,7 +506,7 @@ namespace FaceGenExchange
             {
                 if (string.Equals(ParseName, ClassName))
                 {
-                    goto L4;
+                    goto NameFound;
                 }
                 ParseName = ParseName.Substring(1) + (char)FileHandle.ReadByte();
             }
@@ -518,7 +518,7 @@ namespace FaceGenExchange
             FileHandle.Close();
             return false;
 
-        L4:
+        NameFound:
             FileHandle.BaseStream.Seek(-542 - NameLength, SeekOrigin.Current); //skip header
             return true;
         }
