@@ -157,7 +157,9 @@ namespace FaceGenExchange {
 			base.ResumeLayout(false);
 		}
 		private void InputFileButton_Click(object sender, EventArgs e) {
-			this.SelectInputFile.ShowDialog();
+			if (this.SelectInputFile.ShowDialog() != DialogResult.OK) {
+				return;
+			}
 			this.InputFileText.Text = this.SelectInputFile.FileName;
 			switch (Module1.GetFileType(this.SelectInputFile.FileName)) {
 				case GetFileEnum.OBLSAVE:
@@ -188,7 +190,9 @@ namespace FaceGenExchange {
 		private void InputFileText_TextChanged(object sender, EventArgs e) {
 		}
 		private void OutputFileButton_Click(object sender, EventArgs e) {
-			this.SelectOutputFile.ShowDialog();
+			if (this.SelectOutputFile.ShowDialog() != DialogResult.OK) {
+				return;
+			}
 			this.OutputFileText.Text = this.SelectOutputFile.FileName;
 			switch (Module1.GetFileType(this.SelectOutputFile.FileName)) {
 				case GetFileEnum.OBLSAVE:
