@@ -361,7 +361,6 @@ namespace FaceGenExchange
         internal static Boolean ReadClasFile(FaceGenRacial* Target, string Filename)
         {
             uint Cnt1;
-            BinaryReader FileHandle;
             float Data;
 
             if (!File.Exists(Filename))
@@ -372,7 +371,7 @@ namespace FaceGenExchange
                 }
                 return false;
             }
-            FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open));
+            using BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open));
 
             if (!FindClasData(Target, FileHandle))
             {
@@ -432,7 +431,7 @@ namespace FaceGenExchange
                 }
                 return false;
             }
-            BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open));
+            using BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open));
 
             FileHandle.BaseStream.Seek(40, SeekOrigin.Begin); //Seek past header and data start
 
@@ -511,6 +510,11 @@ namespace FaceGenExchange
                 ParseName = ParseName.Substring(1) + (char)FileHandle.ReadByte();
             }
 
+            if (string.Equals(ParseName, ClassName))
+            {
+                goto NameFound;
+            }
+
             if (Target->DisplayReadErrors)
             {
                 MessageBox.Show("Couldn't file pc name (" + ClassName + ") data in save file.", "File parse error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -532,7 +536,7 @@ namespace FaceGenExchange
                 }
                 return false;
             }
-            BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open));
+            using BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open));
 
             uint Cnt1, Cnt2;
 
@@ -659,7 +663,7 @@ namespace FaceGenExchange
         }
         internal static Boolean WriteClasFile(FaceGenRacial* Target, string Filename)
         {
-            BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open, FileAccess.ReadWrite));
+            using BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open, FileAccess.ReadWrite));
 
             if (!FindClasData(Target, FileHandle))
             {
@@ -683,7 +687,7 @@ namespace FaceGenExchange
         }
         internal static Boolean WriteMiniSaveFile(FaceGenRacial* Target, string Filename)
         {
-            BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open, FileAccess.ReadWrite));
+            using BinaryReader FileHandle = new BinaryReader(File.Open(Filename, FileMode.Open, FileAccess.ReadWrite));
 
             if (!FindMiniSaveData(Target, FileHandle))
             {
